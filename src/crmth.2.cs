@@ -13,7 +13,7 @@ namespace crossmonth
     /// Report query class; the single method builds one large Oracle SELECT from string parts and
     /// fills a DataTable with it.
     /// </summary>
-    public class crmth : BLL.BllDisposable
+    public partial class crmth : BLL.BllDisposable
     {
         /// <summary>
         /// Returns null on any failure and puts the reason in loLdcommon.gcErrormessage; on success
