@@ -663,9 +663,8 @@ namespace crossmonth
             finally
             {
                 // This runs on every exit, including the early returns before any adapter is
-                // built; moDataadapter then holds whatever an earlier call left there, so Dispose
-                // depends on that value not being null.
-                loLdcommon.moDataadapter.Dispose();
+                // built, when moDataadapter may still be null.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 // gcConn is disposed and cleared here even when it was never opened, so the same
                 // ldclasslibrary instance cannot reuse it afterwards.

@@ -11,11 +11,7 @@ namespace Ldcommon
     public class ldclasslibrary
     {
         public OracleConnection gcConn;
-        /// <summary>
-        /// Starts holding an adapter, since the report disposes it on every exit, also on the early
-        /// returns before it builds its own.
-        /// </summary>
-        public OracleDataAdapter moDataadapter = new OracleDataAdapter();
+        public OracleDataAdapter moDataadapter;
         public string gcErrormessage;
         public string gcBranchid;
         public string gcBranchcode;
