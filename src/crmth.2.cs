@@ -66,23 +66,23 @@ namespace crossmonth
                 string role = "";
                 string productf = "";
                 // The filter strings are placed inside a single quoted IN list, so a value like
-                // A','B becomes IN ('A','B') only because the caller already put the inner quotes
-                // and commas in place; doubling single quotes here keeps one quote in a value from
-                // ending the literal early.
+                // A','B becomes IN ('A','B') because the caller already put the inner quotes and
+                // commas in place; any other single quote is doubled, which keeps one quote in a
+                // value from ending the literal early.
                 if (tnIgnorefirmnumber == 0)
                 {
                     // firmf is appended after the two to_date columns inside the firmdet subquery,
                     // not in a WHERE clause, so its text must fit that position in the query.
-                    firmf = firmf + "and firmdet.firmnumber IN ('" + tcFirmFilter.Replace("\'", "\'\'") + "') ";
+                    firmf = firmf + "and firmdet.firmnumber IN ('" + tcFirmFilter.Replace("\'", "\'\'").Replace("\'\',\'\'", "\',\'") + "') ";
                     // role is used only in the last union branch.
-                    role = role + "and udet.firmnumber IN('" + tcFirmFilter.Replace("\'", "\'\'") + "') ";
+                    role = role + "and udet.firmnumber IN('" + tcFirmFilter.Replace("\'", "\'\'").Replace("\'\',\'\'", "\',\'") + "') ";
                 }
                 // branchf and bfilter are built from the same input but refer to different
                 // aliases: branchf to firmdet, used in the first two branches, and bfilter to
                 // bdet, used in the third.
                 if (tnEntirebranch == 0)
                 {
-                    branchf = branchf + "and firmdet.branchid IN ('" + tcBranchfilter.Replace("\'", "\'\'") + "') ";
+                    branchf = branchf + "and firmdet.branchid IN ('" + tcBranchfilter.Replace("\'", "\'\'").Replace("\'\',\'\'", "\',\'") + "') ";
                 }
                 // The product list is the only filter passed as bind values; an empty or blank
                 // filter leaves this array empty so AddRange adds nothing.
@@ -109,22 +109,22 @@ namespace crossmonth
                 string regionf = string.Empty;
                 if (tnEntireZone == 0)
                 {
-                    zfilter = "and regiondet.zonecode IN ('" + tcZonefilter.Replace("\'", "\'\'") + "') ";
+                    zfilter = "and regiondet.zonecode IN ('" + tcZonefilter.Replace("\'", "\'\'").Replace("\'\',\'\'", "\',\'") + "') ";
                 }
                 if (tnEntireregion == 0)
                 {
-                    regionf = "and regiondet.regioncode IN ('" + tcRegionfilter.Replace("\'", "\'\'") + "') ";
+                    regionf = "and regiondet.regioncode IN ('" + tcRegionfilter.Replace("\'", "\'\'").Replace("\'\',\'\'", "\',\'") + "') ";
                 }
 
                 string bfilter = string.Empty;
                 if (tnEntirebranch == 0)
                 {
-                    bfilter = bfilter + "and bdet.branchid IN ('" + tcBranchfilter.Replace("\'", "\'\'") + "') ";
+                    bfilter = bfilter + "and bdet.branchid IN ('" + tcBranchfilter.Replace("\'", "\'\'").Replace("\'\',\'\'", "\',\'") + "') ";
                 }
 
                 // The exchange filter is empty when the whole exchange is selected, so the query
                 // stays valid with no extra condition.
-                string exchangecodepf = tnEntireexchange == 0 ? "and exdet.exchangecode IN ('" + tcExchangecode.Replace("\'", "\'\'") + "') " : "";
+                string exchangecodepf = tnEntireexchange == 0 ? "and exdet.exchangecode IN ('" + tcExchangecode.Replace("\'", "\'\'").Replace("\'\',\'\'", "\',\'") + "') " : "";
                 string rolebranch = "";
                 string brancho = "";
 
