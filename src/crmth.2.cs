@@ -449,8 +449,8 @@ namespace crossmonth
                 ls_sql = ls_sql + ") ) group by chr5_accountid,chr5_scheduleno,num15_demanddate_ddmmyyyy )last on last.chr5_accountid=aflapp.account_id where  aflapp.cancelind='N' ";
                 // Only schedules whose rpsdpe falls after the start and on or before the end of
                 // the financial year that contains the current date are kept.
-                ls_sql = ls_sql + "    and to_date(rpsdpe,'dd-MMM-yyyy') <= (select todate from lt.fyearsub where current_date between fromdate and todate) )                                                  ";
-                ls_sql = ls_sql + "    and to_date(rpsdpe,'dd-MMM-yyyy') >  (select fromdate from lt.fyearsub where current_date between fromdate and todate)       ";
+                ls_sql = ls_sql + "    and to_date(rpsdpe,'dd-Mon-yyyy') <= (select todate from lt.fyearsub where current_date between fromdate and todate)                                                  ";
+                ls_sql = ls_sql + "    and to_date(rpsdpe,'dd-Mon-yyyy') >  (select fromdate from lt.fyearsub where current_date between fromdate and todate)       ";
                 ls_sql = ls_sql + ")aaa     ";
                 ls_sql = ls_sql + "left join ( ";
                 ls_sql = ls_sql + "select accountno,afterduedate,sum(demand) as charges from ltservertt.otdemnd where trim(schemerepaymentflag)='R' and trim(statusflag)='Y' ";
