@@ -407,17 +407,18 @@ namespace crossmonth
                 ls_sql = ls_sql + "and aplappl.yearid=" + tnPreviousyear.ToString();
 
                 ls_sql = ls_sql + " union ";
-                // This part selects sixteen columns with no dueamt or branchcode, while the first
-                // two parts select more; union needs matching column counts and types.
-                ls_sql = ls_sql + "select distinct koid,delayed_days,charges,payment_amount,next_due_amt,next_due_date,last_paid_amt,nextinstl,nextinstl_amount,last_paid_date, ";
-                ls_sql = ls_sql + "borroweragreementrepaymentscheduleno,sanctionloanamount,sanctionaddonamount,khataid,securityid,firmnumber from ( ";
+                // This part selects the same columns as the first two, in the same order, since
+                // union needs matching column counts and types.
+                ls_sql = ls_sql + "select distinct koid,dueamt,delayed_days,charges,payment_amount,next_due_amt,next_due_date,last_paid_amt,nextinstl,nextinstl_amount,last_paid_date, ";
+                ls_sql = ls_sql + "borroweragreementrepaymentscheduleno,sanctionloanamount,sanctionaddonamount,khataid,securityid,firmnumber,branchcode from ( ";
 
                 // The inner rows come from aflapp, with account ids built as
                 // venture;accounttype;account.
-                ls_sql = ls_sql + "select distinct (rec.account_id) as koid,rec.ilinstlamt as ventureilinstlamt,rec.delayed_days,rec.charges,0 as payment_amount, ";
+                ls_sql = ls_sql + "select distinct (rec.account_id) as koid,rec.ilinstlamt as ventureilinstlamt,rec.dueamt,rec.delayed_days,rec.charges,0 as payment_amount, ";
                 ls_sql = ls_sql + "cast(null as varchar2(10)) as next_due_date, cast(0  as number(15,2)) as  last_paid_amt,0 as nextinstl,cast(0  as number(15,2)) as nextinstl_amount, ";
                 ls_sql = ls_sql + "'' as last_paid_date,rec.nextduedateira as next_due_amt,rec.borroweragreementrepaymentscheduleno,rec.sanctionloanamount, ";
                 ls_sql = ls_sql + "rec.sanctionadditionalloanamount as sanctionaddonamount,rec.khataid,'' as securityid,rec.firmnumber ";
+                ls_sql = ls_sql + (tnAngleselection == 1 ? ",trim(exdet.recoveryofficenumber) as branchcode " : ",trim(bdet.branchcode) as branchcode ");
                 ls_sql = ls_sql + "from ( ";
                 ls_sql = ls_sql + "select distinct (aaa.venture_id) || ';' || (aaa.accounttype) ||';'|| (aaa.account_id) as account_id, ";
                 ls_sql = ls_sql + "aaa.venture_id,aaa.accounttype, aaa.basicinstlamt as ilinstlamt,aaa.nextduedateira,aaa.borroweragreementrepaymentscheduleno, ";
@@ -552,14 +553,15 @@ namespace crossmonth
                 ls_sql = ls_sql + "where au.alloid not like '%^0^%' " + zfilter + regionf + bfilter + brancho;
                 ls_sql = ls_sql + ")rec ";
                 ls_sql = ls_sql + "union ";
-                ls_sql = ls_sql + "select distinct koid,delayed_days,charges,payment_amount,next_due_amt,next_due_date,last_paid_amt,nextinstl,nextinstl_amount,last_paid_date, ";
-                ls_sql = ls_sql + "borroweragreementrepaymentscheduleno,sanctionloanamount,sanctionaddonamount,khataid,securityid,firmnumber from ( ";
+                ls_sql = ls_sql + "select distinct koid,dueamt,delayed_days,charges,payment_amount,next_due_amt,next_due_date,last_paid_amt,nextinstl,nextinstl_amount,last_paid_date, ";
+                ls_sql = ls_sql + "borroweragreementrepaymentscheduleno,sanctionloanamount,sanctionaddonamount,khataid,securityid,firmnumber,branchcode from ( ";
                 // The last part reads all previous-year application rows without date or year
                 // limits.
                 ls_sql = ls_sql + "select distinct (aplappl.application_no|| aplappl.venture_id|| aplappl.branch_id|| aplappl.account_number|| aplappl.account_type) as koid, ";
                 ls_sql = ls_sql + "aplappl.dueamt,(0-aplappl.delayed_days) as delayed_days,aplappl.charges,aplappl.payment_amount ,aplappl.next_due_amt,to_char(aplappl.due_date,'dd-MM-yyyy') as next_due_date,aplappl.last_paid_amt, ";
                 ls_sql = ls_sql + "aplappl.instl_number as nextinstl,aplappl.instl_amount as nextinstl_amount,to_char(aplappl.last_paid_date,'dd-MM-yyyy') as last_paid_date,aplappl.borroweragreementrepaymentscheduleno, ";
                 ls_sql = ls_sql + "aplappl.sanctionloanamount,0 as sanctionaddonamount ,aplappl.khataid,aplappl.securityid,aplappl.firmnumber ";
+                ls_sql = ls_sql + (tnAngleselection == 1 ? ",trim(exdet.recoveryofficenumber) as branchcode " : ",trim(bdet.branchcode) as branchcode ");
                 ls_sql = ls_sql + "from ltserverttylins.aplnprcsb aplappl ";
                 ls_sql = ls_sql + "left join ltserverttylins.gtexdet exdet on aplappl.firmnumber = trim(exdet.recoveryofficenumber) || trim(exdet.exchangecode) ";
                 ls_sql = ls_sql + "left join ( ";
