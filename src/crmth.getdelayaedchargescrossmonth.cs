@@ -646,7 +646,7 @@ namespace crossmonth
                 {
                     if (System.Text.RegularExpressions.Regex.Match(e.StackTrace, DALInitconnect.iguconstants.textLinenumber).Index > 0)
                     {
-                        linenumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(DALInitconnect.iguconstants.txtln, 0) + 6));
+                        linenumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(DALInitconnect.iguconstants.txtln, 0) + DALInitconnect.iguconstants.txtln.Length));
                     }
                 }
                 loLdcommon.gcErrormessage = DALInitconnect.iguconstants.errorsoccurredwhilterecordmsg

@@ -14,7 +14,7 @@ namespace DALInitconnect
         public const string moduleorfunctionnameorproceduer = "Module, function or procedure name: ";
         public const string error = ", error at line ";
         /// <summary>
-        /// Six characters: the report adds 6 to the marker's index to reach the line number.
+        /// The report reads the line number after this marker.
         /// </summary>
         public const string txtln = ":line ";
         public const string textLinenumber = ":line \\d+";
