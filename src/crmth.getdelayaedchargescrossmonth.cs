@@ -139,14 +139,13 @@ namespace crossmonth
                         // list; otherwise the user is limited to their own branch code.
                         if (loLdcommon.gnSubho == 1)
                         {
-                            int i = 1;
+                            int i;
                             // Up to 75 sub-branches, or an individual login, are written into the
                             // query as a literal list; a longer list is replaced by a subquery on
                             // the user's role rights, which keeps the statement short.
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 rolebranch = "and bdet.branchid IN (";
-                                i = 0;
                                 // The list stops at the first blank entry after the current one
                                 // and closes the bracket there. If no blank entry follows, the
                                 // loop ends with no closing bracket added, so the array is
@@ -179,9 +178,7 @@ namespace crossmonth
                             // so which flag is set changes nothing in the result.
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
-                                i = 0;
                                 brancho = brancho + "and bdet.branchid IN (";
-                                i = 0;
                                 for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
