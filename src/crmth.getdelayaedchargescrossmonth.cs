@@ -621,7 +621,7 @@ namespace crossmonth
                 loAdapter.SelectCommand.Parameters.AddRange(productParams);
                 // The adapter is kept on loLdcommon so the finally block can dispose it.
                 loLdcommon.moDataadapter = loAdapter;
-                int int_rowschanged = loLdcommon.moDataadapter.Fill(ldt_regisdetail);
+                loLdcommon.moDataadapter.Fill(ldt_regisdetail);
                 ldt_regisdetail.TableName = "Regisdet";
                 loLdcommon.gcErrormessage = DALInitconnect.iguconstants.recordsreadsuccessfu + ldt_regisdetail.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
